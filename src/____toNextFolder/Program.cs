@@ -220,7 +220,7 @@ namespace 電子文書toNextFolder
                             int n = int.Parse(s) + 1;                                       //※-9 の次は -10 　ここで  -x を -x+1 に変更するからセレクトが必要
                             dandoriRename = dandoriRename.Remove(dandoriRename.LastIndexOf('-') + 1) + n.ToString() + Path.GetExtension(dandoriRename);
                         } else {
-                            dandoriRename = Path.Combine(Path.GetDirectoryName(dandoriRename), Path.GetFileNameWithoutExtension(dandoriRename) + "-1") + Path.GetExtension(dandoriRename);
+                            dandoriRename = dandoriRename.Remove(dandoriRename.Length - Path.GetExtension(dandoriRename).Length) + "-1" + Path.GetExtension(dandoriRename);
                         }
                     }
                 }
