@@ -12,7 +12,7 @@ namespace 電子文書toNextFolder
     public class Folder : Form
     {
         public static string parameterFolder;
-        public static Dictionary<string, string[]> 回覧ルート = new Dictionary<string, string[]>();
+        public static Dictionary<string, string[]> 回覧ルート;
         static bool 確認msg;
         static decimal 更新秒数;
 
@@ -30,7 +30,7 @@ namespace 電子文書toNextFolder
             回覧ルート = new Dictionary<string, string[]>();
             foreach (string line in File.ReadAllLines(Path.Combine(parameterFolder, "構成.txt"), Encoding.UTF8)) {
                 int eq = line.IndexOf('=');
-                if (eq < 0 || line.StartsWith("#")) continue;
+                if (eq < 0) continue;
                 string name = line.Substring(0, eq).Trim();
                 string value = line.Substring(eq + 1).Trim();
                 switch (name) {
