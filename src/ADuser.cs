@@ -17,17 +17,19 @@ static class ADuser
                 // The account name is escaped before it is spliced in, so characters like '*' or
                 // ')' match literally instead of widening or breaking the filter.
                 directorysearcher.Filter = "(sAMAccountName=" + escapeLdapFilter(p_user) + ")";
-                SearchResultCollection collection = directorysearcher.FindAll();
-                if (collection.Count != 0)
+                using (SearchResultCollection collection = directorysearcher.FindAll())
                 {
-                    // Only the first match is used. A user without the requested property makes
-                    // the indexer throw, which the catches below report as -2 or -3.
-                    p_value = collection[0].Properties[p_property][0].ToString();
-                    return 0;
-                }
-                else
-                {
-                    return -1;
+                    if (collection.Count != 0)
+                    {
+                        // Only the first match is used. A user without the requested property makes
+                        // the indexer throw, which the catches below report as -2 or -3.
+                        p_value = collection[0].Properties[p_property][0].ToString();
+                        return 0;
+                    }
+                    else
+                    {
+                        return -1;
+                    }
                 }
             }
             catch (ArgumentOutOfRangeException)

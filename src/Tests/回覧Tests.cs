@@ -117,10 +117,20 @@ public class 回覧Tests : IDisposable
     public void 回覧フォルダ外の文書は選んだフォルダへ複写() {
         File.WriteAllText(P("外/n.txt"), "n");
         Directory.CreateDirectory(P("外/nd/sub"));
+        File.WriteAllText(P("外/nd/top.txt"), "t");
         File.WriteAllText(P("外/nd/sub/y.txt"), "y");
-        実行(f => 選ぶ(f, "2"), W("外/n.txt"), W("外/nd"));
+        File.WriteAllText(P("1/m.txt"), "m");
+        // 開かれたままのファイルで複写が途中で止まっても、閉じた後の再試行で複写し終える
+        FileStream 使用中 = File.Open(P("外/nd/sub/y.txt"), FileMode.Open, FileAccess.Read, FileShare.None);
+        実行(f => {
+            if (f.Text == "") 使用中.Dispose();
+            return f.Text == "回覧エラー発生。再試行確認" ? DialogResult.Cancel : 選ぶ(f, "2");
+        }, W("外/nd"), W("外/n.txt"), W("1/m.txt"));
+        使用中.Dispose();
         Assert.True(File.Exists(P("2/n.txt")) && File.Exists(P("2/nd/sub/y.txt")));
         Assert.True(File.Exists(P("外/n.txt")) && File.Exists(P("外/nd/sub/y.txt")));
+        Assert.True(File.Exists(P("2/m.txt")) && !File.Exists(P("1/m.txt")));
+        Assert.Equal(1, 表示.Count(t => t == ""));
     }
 
     [Fact]

@@ -86,6 +86,8 @@ namespace 電子文書toNextFolder
                 }
 
                 bool fileMode = false;  //起動パラメータにファイルが指定されている時にtrueにする
+                newMode = false;        //新規文書かどうかと対象の種類は引数ごとに判断し直す
+                対象はフォルダ = false;
                 if (File.Exists(arugimama)) {
                     fileMode = true;
                 }
@@ -252,8 +254,9 @@ namespace 電子文書toNextFolder
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
                 // When a serial was added, the item is first renamed inside its source folder,
-                // then moved under the new name.
-                if (from1 != to1) {
+                // then moved under the new name. A new document keeps its name outside and is
+                // copied under the new name.
+                if (from1 != to1 && !newMode) {
                     string to1_whole = fromPath + @"\" + to1;
                     try {
                         if (対象はフォルダ) {
@@ -460,10 +463,11 @@ namespace 電子文書toNextFolder
                 System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient();
                 System.Text.Encoding encg = System.Text.Encoding.UTF8;
                 // A pipe-separated UTF-8 datagram: time|user|TRANS|version|kind|fields... The UDP
-                // client is not disposed.
+                // client is closed once it is sent.
                 byte[] bytes = encg.GetBytes(DateTime.Now.ToString("MM/dd HH:mm:ss") + "|" + user + "|" + "TRANS" + "|" + version + "|" + string.Join("|", text));
                 client.Connect(serverName, serverPort);
                 client.Send(bytes, bytes.Length);
+                client.Close();
             }
         }
 
@@ -516,9 +520,9 @@ namespace 電子文書toNextFolder
             // Get the files in the directory and copy them to the new location.
             FileInfo[] files = dir.GetFiles();
             foreach (FileInfo file in files) {
-                // Overwrite is false, so an existing file of the same name stops the copy partway,
-                // leaving what was already copied in place.
-                file.CopyTo(Path.Combine(destDirName, file.Name), false);
+                // Overwrite is true, so a retry after a copy that stopped partway copies again over
+                // the files that the failed try already wrote.
+                file.CopyTo(Path.Combine(destDirName, file.Name), true);
             }
 
 
