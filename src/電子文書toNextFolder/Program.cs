@@ -63,7 +63,7 @@ namespace 電子文書toNextFolder
             int i = 0;
             // "-select" counts only when at least one path follows it, so the loop starts at the
             // next argument.
-            if (args.Length > 1 && ((string)args[0]) == "-select") {
+            if (args.Length > 1 && args[0] == "-select") {
                 i = 1;
                 selectMode = true;
             }
@@ -82,7 +82,7 @@ namespace 電子文書toNextFolder
                 // A '~' marks an 8.3 short path. It is expanded first because later prefix and
                 // name checks compare against long folder names.
                 if(arugimama.Contains("~")) {
-                    arugimama = getLongPath(arugimama.ToString());  //      ショートパスの解決（~の展開）
+                    arugimama = getLongPath(arugimama);  //      ショートパスの解決（~の展開）
                 }
 
                 bool fileMode = false;  //起動パラメータにファイルが指定されている時にtrueにする
@@ -333,8 +333,7 @@ namespace 電子文書toNextFolder
                     }
                     break;
                 }
-                complete myForm = null;
-                if (myForm == null) myForm = new complete(to1);
+                complete myForm = new complete(to1);
                 myForm.ShowDialog();
 
                 // The mutex was created only when from1Length is non-zero, so the same condition
@@ -455,16 +454,15 @@ namespace 電子文書toNextFolder
         private static void udpsend(params string[] text) {
             // A blank server name turns reporting off.
             if (serverName.Trim() != "") {
-                var user = System.Environment.UserName.ToString();
+                var user = System.Environment.UserName;
                 // The display name replaces the login name when the lookup succeeds. Otherwise the
                 // login name is kept. Spaces are removed from it.
                 ADuser.getUserInfo(user, "name", ref user);
                 user = user.Replace(" ", "");
                 System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient();
-                System.Text.Encoding encg = System.Text.Encoding.UTF8;
                 // A pipe-separated UTF-8 datagram: time|user|TRANS|version|kind|fields... The UDP
                 // client is closed once it is sent.
-                byte[] bytes = encg.GetBytes(DateTime.Now.ToString("MM/dd HH:mm:ss") + "|" + user + "|" + "TRANS" + "|" + version + "|" + string.Join("|", text));
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(DateTime.Now.ToString("MM/dd HH:mm:ss") + "|" + user + "|" + "TRANS" + "|" + version + "|" + string.Join("|", text));
                 client.Connect(serverName, serverPort);
                 client.Send(bytes, bytes.Length);
                 client.Close();
