@@ -42,7 +42,7 @@ public class 回覧Tests : IDisposable
 
     void 実行(Func<Form, DialogResult> 応答, params string[] args) {
         foreach (FieldInfo f in exe.GetType("電子文書toNextFolder.Program").GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
-            if (f.Name != "k") f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            if (f.Name != "keyboard") f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         }
         Exception 失敗 = null;
         var 応答済 = new HashSet<Form>();

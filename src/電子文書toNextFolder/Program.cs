@@ -11,7 +11,7 @@ namespace 電子文書toNextFolder
 {
     static class Program
     {
-        static Keyboard k = new Keyboard();
+        static Keyboard keyboard = new Keyboard();
         static Folder folder1;
         public static bool selectMode;
         public static string version;
@@ -29,7 +29,7 @@ namespace 電子文書toNextFolder
         {
             // Holding Ctrl at startup turns on select mode, the same as passing "-select" as the
             // first argument.
-            if (k.CtrlKeyDown) {
+            if (keyboard.CtrlKeyDown) {
                 selectMode = true;
             }
 
@@ -385,10 +385,10 @@ namespace 電子文書toNextFolder
                 // The file counts as stale when its last write is older than the configured number
                 // of seconds. Only an explicit No cancels the circulation.
                 if (File.GetLastWriteTime(filePath).AddSeconds((double)folder1.更新秒数updown.Value) < DateTime.Now) {
-                    int tmp = (int)(DateTime.Now - File.GetLastWriteTime(filePath)).TotalSeconds;
+                    int 経過秒数 = (int)(DateTime.Now - File.GetLastWriteTime(filePath)).TotalSeconds;
                     DialogResult result = System.Windows.Forms.MessageBox.Show(
                         String.Format("{1}の更新時刻は{0}{2} ( {4} 秒前 )です。ファイルを回覧して良いですか？",
-                        Environment.NewLine, filePath, File.GetLastWriteTime(filePath), folder1.更新秒数updown.Value, tmp), "確認",
+                        Environment.NewLine, filePath, File.GetLastWriteTime(filePath), folder1.更新秒数updown.Value, 経過秒数), "確認",
                     MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
                     if (result == DialogResult.No) {
                         return true;
@@ -436,10 +436,10 @@ namespace 電子文書toNextFolder
                         return true;
                     }
                 } else {
-                    int tmp = (int)(DateTime.Now - latestTime).TotalSeconds;
+                    int 経過秒数 = (int)(DateTime.Now - latestTime).TotalSeconds;
                     DialogResult result = System.Windows.Forms.MessageBox.Show(
                         String.Format("{1}の更新時間は{0} {2} ( {4}秒前 ) です。回覧しても良いですか？",
-                        Environment.NewLine, folderPath, latestTime.ToString("MM/dd HH:mm:ss"), folder1.更新秒数updown.Value, tmp), "確認",
+                        Environment.NewLine, folderPath, latestTime.ToString("MM/dd HH:mm:ss"), folder1.更新秒数updown.Value, 経過秒数), "確認",
                        MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
 
                     if (result == DialogResult.No) {
